@@ -1,0 +1,22 @@
+using System;
+
+namespace AiSpaceHome.Models
+{
+    public class ProductEventArgs : EventArgs
+    {
+        public Product Product { get; set; }
+
+        public ProductEventArgs(Product d)
+        {
+            Product = d;
+        }
+
+        /// <summary>
+        /// Shorthand for the constructor; the product is stored as given.
+        /// </summary>
+        public static ProductEventArgs Of(Product d)
+        {
+            return new ProductEventArgs(d);
+        }
+    }
+}
