@@ -8,8 +8,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Net.Http;
-using static AiSpaceHome.Utilities.ComponentVersionHelper.Component;
-using EventManager = AiSpaceHome.Services.EventManager;
 
 namespace AiSpaceHome.Utilities
 {

@@ -81,7 +81,7 @@ namespace AiSpaceHome.ViewModels
                 string json = File.ReadAllText(filePath);
 
                 // write json to AppData folder  for latest used cache
-                var appdataJsonPath = AppDataDirManager.WriteFile(AppDataDirManager.SubDirType.Local, json, AppDataModelsFolderPath);
+                AppDataDirManager.WriteFile(AppDataDirManager.SubDirType.Local, json, AppDataModelsFolderPath);
 
                 JArray jsonArray = JArray.Parse(json);
 
@@ -190,16 +190,16 @@ namespace AiSpaceHome.ViewModels
                 style: style,
                 style1BgColor: style1BgColor,
                 skinImage: skinImage,
-                state: (CTAState)initialState,
-                sysRequirement: systemRequirement,
+                initialState: (CTAState)initialState,
+                systemRequirementJsonText: systemRequirement,
 
                 downloadProgressPercent: DOWNLOAD_MIN_PROGRESS_VALUE,
                 downloadStatus: DownloadStatus.NotStarted,
-                isDownloadAttempted: false,
+                appInstalling: false,
 
                 installerSubFolder: installerSubFolder,
                 installerFileName: installerFileName,
-                launchParameters: launcher
+                launcher: launcher
             );
         }
 
@@ -387,7 +387,7 @@ namespace AiSpaceHome.ViewModels
                         matchingProduct.DownloadStatus = DownloadStatus.Completed;
                         Console.WriteLine(TAG + " " + matchingProduct.Name + " Download completed!");
 
-                        if (matchingProduct.State != CTAState.Download)
+                        if (matchingProduct.State != CTAState.Install)
                         {
                             matchingProduct.State = CTAState.Installing;
                             Logger.Log(TAG, $"if is need extract after downloading??{IsInstallerZip(matchingProduct.InstallUrl)}");
@@ -587,7 +587,7 @@ namespace AiSpaceHome.ViewModels
                             }
                             else
                             {
-                                product.State = product.IsSupport ? CTAState.Installed : CTAState.Launch;
+                                product.State = product.IsSupport ? CTAState.Launch : CTAState.Launch;
                                 Logger.LogInfo("", $"Install {product.Name} finished, set state: {product.State}");
                             }
 
