@@ -229,6 +229,7 @@ namespace AiSpaceHome.ViewModels
         // Download product images
         public async Task GetImgsFromProductList(List<Product> products)
         {
+            Directory.CreateDirectory(ImageDownloadPath);
             foreach (var product in products)
             {
                 await DownloadProductImgs(product);
@@ -338,8 +339,13 @@ namespace AiSpaceHome.ViewModels
                 Logger.LogInfo("", "Product Name:" + product.Name + " \nUrl: " + product.InstallUrl + "\n StorePath: " + product.Path);
 
                 // Create an event handler delegate for file download progress callback
-                DownloadFileEventHandler downloadEventHandler = (productUuid, sender, e) =>
+                DownloadFileEventHandler downloadEventHandler = null;
+                downloadEventHandler = (productUuid, sender, e) =>
                 {
+                    // The shared event reaches every later task: other tasks' events are left
+                    // alone, and the handler leaves the event once its own task has ended.
+                    if (productUuid != product.Uuid) return;
+                    if (!e.IsDownloading) HttpFastFileDownloader.UnregisterFileDownloadProgressChanged(downloadEventHandler);
                     OnFastFileDownloadCallBack(productUuid, e);
                     return;
                 };
