@@ -9,12 +9,14 @@ namespace RegistryUtils
 {
     /// <summary>
     /// Watches a registry key and its subtree on a thread of its own, and raises RegChanged on
-    /// that thread after each change.
+    /// that thread after each change. A key that does not exist yet is opened again every few
+    /// seconds, and its creation counts as a change.
     /// </summary>
     public class RegistryMonitor : IDisposable
     {
         private const string TAG = "[RegistryMonitor]";
         private const RegChangeNotifyFilter NOTIFY_FILTER = RegChangeNotifyFilter.Key | RegChangeNotifyFilter.Value;
+        private const int OPEN_RETRY_INTERVAL_MS = 3000;
 
         [DllImport("advapi32.dll", SetLastError = true)]
         private static extern int RegNotifyChangeKeyValue(SafeRegistryHandle hKey, bool bWatchSubtree,
@@ -60,12 +62,11 @@ namespace RegistryUtils
             try
             {
                 using (var baseKey = RegistryKey.OpenBaseKey(_hive, RegistryView.Default))
-                using (var key = baseKey.OpenSubKey(_keyPath))
+                using (var key = OpenKeyWhenItExists(baseKey, out bool keyCreated))
                 using (var notifyEvent = new AutoResetEvent(false))
                 {
                     if (key == null)
                     {
-                        Logger.LogError(TAG, $"MonitorThread(), key not found: {_hive}\\{_keyPath}");
                         return;
                     }
                     var waitHandles = new WaitHandle[] { notifyEvent, _terminateEvent };
@@ -76,6 +77,12 @@ namespace RegistryUtils
                         {
                             Logger.LogError(TAG, $"MonitorThread(), RegNotifyChangeKeyValue failed: {result}");
                             return;
+                        }
+                        // Raised once the change request stands, so nothing written after it is missed.
+                        if (keyCreated)
+                        {
+                            keyCreated = false;
+                            RegChanged?.Invoke(this, EventArgs.Empty);
                         }
                         if (WaitHandle.WaitAny(waitHandles) == 0)
                         {
@@ -88,6 +95,28 @@ namespace RegistryUtils
             {
                 Logger.LogException($"{TAG} MonitorThread(), {_keyPath}", e);
             }
+        }
+
+        /// <summary>
+        /// Null when Stop is called before the key exists.
+        /// </summary>
+        private RegistryKey OpenKeyWhenItExists(RegistryKey baseKey, out bool keyCreated)
+        {
+            keyCreated = false;
+            RegistryKey key;
+            while ((key = baseKey.OpenSubKey(_keyPath)) == null)
+            {
+                if (!keyCreated)
+                {
+                    Logger.LogInfo(TAG, $"MonitorThread(), key not found yet: {_hive}\\{_keyPath}");
+                }
+                keyCreated = true;
+                if (_terminateEvent.WaitOne(OPEN_RETRY_INTERVAL_MS))
+                {
+                    return null;
+                }
+            }
+            return key;
         }
 
         public void Dispose()

@@ -29,7 +29,7 @@ namespace AiSpaceHome.Utilities
 
         /// <summary>
         /// Raised on a monitor thread, once for each product whose Uuid does not contain
-        /// "Alririo", every time either Uninstall key changes.
+        /// "Alririo" and that is not downloading, every time either Uninstall key changes.
         /// </summary>
         public event EventHandler<ProductStatusChangedArgs> RegistryChanged;
 
@@ -45,7 +45,8 @@ namespace AiSpaceHome.Utilities
         {
             // A copy, because the product list may be replaced while this runs.
             var products = ProductManager.CurrentProductList.ToList();
-            foreach (var product in products.Where(p => !ApplicationManager.ContainsIgnoreCase(p.Uuid, "Alririo")))
+            // A downloading product's state is set by its download, not by the registry.
+            foreach (var product in products.Where(p => p.State != CTAState.Downloading && !ApplicationManager.ContainsIgnoreCase(p.Uuid, "Alririo")))
             {
                 try
                 {

@@ -593,7 +593,7 @@ namespace AiSpaceHome.ViewModels
                             }
                             else
                             {
-                                product.State = product.IsSupport ? CTAState.Launch : CTAState.Launch;
+                                product.State = CTAState.Launch;
                                 Logger.LogInfo("", $"Install {product.Name} finished, set state: {product.State}");
                             }
 

@@ -129,9 +129,6 @@ namespace AiSpaceHome.Views.Components
         {
             this.Dispatcher.Invoke(() =>
             {
-                // Any progress update unhooks the hover CTA, and only a later Install or Launch
-                // state hooks it back on.
-                MainBorder.MouseEnter -= ShowCtaBtn;
                 ProductDownloadProgressBar.Value = progressValue;
             });
         }
