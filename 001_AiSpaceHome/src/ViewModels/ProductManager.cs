@@ -106,7 +106,7 @@ namespace AiSpaceHome.ViewModels
             try
             {
                 var products = await HttpTask.GetProductsAsync();
-                if (products != null)
+                if (!string.IsNullOrEmpty(products))
                 {
 
                     // write json to AppData folder  for latest used cache
