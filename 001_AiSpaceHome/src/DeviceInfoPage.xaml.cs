@@ -49,18 +49,9 @@ namespace AiSpaceHome
         {
             InitializeComponent();
             DataContext = this;
-            Loaded += DeviceInfoPage_Loaded;
+            ProductListView.ItemContainerGenerator.StatusChanged += ItemContainerGenerator_StatusChanged;
 
             EventHandlers.ProductFetched += EventHandlers_ProductFetched;
-        }
-        private void DeviceInfoPage_Loaded(object sender, RoutedEventArgs e)
-        {
-            // Containers are generated after loading, so per-row setup waits for the generator's
-            // status change.
-            if (this.FindName("ProductListView") is ListView listView)
-            {
-                listView.ItemContainerGenerator.StatusChanged += ItemContainerGenerator_StatusChanged;
-            }
         }
         private void EventHandlers_ProductFetched(object sender, List<Product> e)
         {
