@@ -14,11 +14,13 @@ namespace AiSpaceHome.Views.Components
         private readonly string _downloadUrl;
 
         /// <summary>
-        /// A forced update offers no way to put it off.
+        /// A forced update offers no way to put it off. The main window owns the notice, so it
+        /// closes with the launcher.
         /// </summary>
         public CheckUpdateMask(string downloadUrl, bool isForce)
         {
             InitializeComponent();
+            Owner = Application.Current.MainWindow;
             _downloadUrl = downloadUrl;
             Title = Langs.APP_TITLE;
             MessageText.Text = Langs.NEW_VERSION_AVAILABLE;
