@@ -102,19 +102,19 @@ namespace RegistryUtils
         /// </summary>
         private RegistryKey OpenKeyWhenItExists(RegistryKey baseKey, out bool keyCreated)
         {
-            keyCreated = false;
-            RegistryKey key;
-            while ((key = baseKey.OpenSubKey(_keyPath)) == null)
+            RegistryKey key = baseKey.OpenSubKey(_keyPath);
+            keyCreated = key == null;
+            if (keyCreated)
             {
-                if (!keyCreated)
-                {
-                    Logger.LogInfo(TAG, $"MonitorThread(), key not found yet: {_hive}\\{_keyPath}");
-                }
-                keyCreated = true;
+                Logger.LogInfo(TAG, $"MonitorThread(), key not found yet: {_hive}\\{_keyPath}");
+            }
+            while (key == null)
+            {
                 if (_terminateEvent.WaitOne(OPEN_RETRY_INTERVAL_MS))
                 {
                     return null;
                 }
+                key = baseKey.OpenSubKey(_keyPath);
             }
             return key;
         }
