@@ -55,6 +55,7 @@ namespace NortaLin
                 { "Unable to download update", "Unable to download update" },
                 { "Close", "Close" },
                 { "Installing", "Installing" },
+                { "Update failed", "Update failed" },
                 { "Update successful", "Update Successful" }
             }},
             { "zh-TW", new Dictionary<string, string>() {
@@ -63,6 +64,7 @@ namespace NortaLin
                 { "Unable to download update", "無法下載更新" },
                 { "Close", "關閉" },
                 { "Installing", "安裝中" },
+                { "Update failed", "更新失敗" },
                 { "Update successful", "更新成功" }
             }},
             { "zh-CN", new Dictionary<string, string>() {
@@ -71,6 +73,7 @@ namespace NortaLin
                 { "Unable to download update", "无法下载更新" },
                 { "Close", "关闭" },
                 { "Installing", "安装中" },
+                { "Update failed", "更新失败" },
                 { "Update successful", "更新成功" }
             }},
             { "nl-NL", new Dictionary<string, string>() {
@@ -79,6 +82,7 @@ namespace NortaLin
                 { "Unable to download update", "Kan update niet downloaden" },
                 { "Close", "Sluiten" },
                 { "Installing", "Installeren" },
+                { "Update failed", "Bijwerken mislukt" },
                 { "Update successful", "Bijwerken geslaagd" }
             }},
             { "fr-FR", new Dictionary<string, string>() {
@@ -87,6 +91,7 @@ namespace NortaLin
                 { "Unable to download update", "Impossible de télécharger la mise à jour" },
                 { "Close", "Fermer" },
                 { "Installing", "Installation en cours" },
+                { "Update failed", "Échec de la mise à jour" },
                 { "Update successful", "Mise à jour réussie" }
             }},
             { "de-DE", new Dictionary<string, string>() {
@@ -95,6 +100,7 @@ namespace NortaLin
                 { "Unable to download update", "Update konnte nicht heruntergeladen werden" },
                 { "Close", "Schließen" },
                 { "Installing", "Installation" },
+                { "Update failed", "Aktualisierung fehlgeschlagen" },
                 { "Update successful", "Aktualisierung erfolgreich" }
             }},
             { "it-IT", new Dictionary<string, string>() {
@@ -103,6 +109,7 @@ namespace NortaLin
                 { "Unable to download update", "Impossibile scaricare l'aggiornamento" },
                 { "Close", "Chiudi" },
                 { "Installing", "Installazione in corso" },
+                { "Update failed", "Aggiornamento non riuscito" },
                 { "Update successful", "Aggiornamento riuscito" }
             }},
             { "ja-JP", new Dictionary<string, string>() {
@@ -111,6 +118,7 @@ namespace NortaLin
                 { "Unable to download update", "更新のダウンロードに失敗しました" },
                 { "Close", "閉じる" },
                 { "Installing", "インストール中" },
+                { "Update failed", "更新に失敗しました" },
                 { "Update successful", "更新成功" }
             }},
             { "pt-PT", new Dictionary<string, string>() {
@@ -119,6 +127,7 @@ namespace NortaLin
                 { "Unable to download update", "Não foi possível baixar a atualização" },
                 { "Close", "Fechar" },
                 { "Installing", "Instalando" },
+                { "Update failed", "Falha na atualização" },
                 { "Update successful", "Atualização concluída" }
             }},
             { "es-ES", new Dictionary<string, string>() {
@@ -127,6 +136,7 @@ namespace NortaLin
                 { "Unable to download update", "No se pudo descargar la actualización" },
                 { "Close", "Cerrar" },
                 { "Installing", "Instalando" },
+                { "Update failed", "Error en la actualización" },
                 { "Update successful", "Actualización exitosa" }
             }},
             { "sv-SE", new Dictionary<string, string>() {
@@ -135,6 +145,7 @@ namespace NortaLin
                 { "Unable to download update", "Kunde inte ladda ner uppdatering" },
                 { "Close", "Stäng" },
                 { "Installing", "Installerar" },
+                { "Update failed", "Uppdateringen misslyckades" },
                 { "Update successful", "Uppdatering klar" }
             }},
             { "cs-CZ", new Dictionary<string, string>() {
@@ -143,6 +154,7 @@ namespace NortaLin
                 { "Unable to download update", "Nelze stáhnout aktualizaci" },
                 { "Close", "Zavřít" },
                 { "Installing", "Instalace" },
+                { "Update failed", "Aktualizace se nezdařila" },
                 { "Update successful", "Aktualizace úspěšná" }
             }},
             { "da-DK", new Dictionary<string, string>() {
@@ -151,6 +163,7 @@ namespace NortaLin
                 { "Unable to download update", "Kan ikke downloade opdatering" },
                 { "Close", "Luk" },
                 { "Installing", "Installerer" },
+                { "Update failed", "Opdatering mislykkedes" },
                 { "Update successful", "Opdatering gennemført" }
             }},
             { "fi-FI", new Dictionary<string, string>() {
@@ -159,6 +172,7 @@ namespace NortaLin
                 { "Unable to download update", "Päivityksen lataaminen epäonnistui" },
                 { "Close", "Sulje" },
                 { "Installing", "Asennetaan" },
+                { "Update failed", "Päivitys epäonnistui" },
                 { "Update successful", "Päivitys onnistui" }
             }},
             { "el-GR", new Dictionary<string, string>() {
@@ -167,6 +181,7 @@ namespace NortaLin
                 { "Unable to download update", "Αδυναμία λήψης ενημέρωσης" },
                 { "Close", "Κλείσιμο" },
                 { "Installing", "Εγκατάσταση" },
+                { "Update failed", "Η ενημέρωση απέτυχε" },
                 { "Update successful", "Ενημέρωση επιτυχής" }
             }},
             { "hu-HU", new Dictionary<string, string>() {
@@ -175,6 +190,7 @@ namespace NortaLin
                 { "Unable to download update", "Nem sikerült letölteni a frissítést" },
                 { "Close", "Bezárás" },
                 { "Installing", "Telepítés alatt" },
+                { "Update failed", "Frissítés sikertelen" },
                 { "Update successful", "Frissítés sikeres" }
             }},
             { "nn-NO", new Dictionary<string, string>() {
@@ -183,6 +199,7 @@ namespace NortaLin
                 { "Unable to download update", "Kan ikke laste ned oppdatering" },
                 { "Close", "Lukk" },
                 { "Installing", "Installerer" },
+                { "Update failed", "Oppdatering mislyktes" },
                 { "Update successful", "Oppdatering vellykket" }
             }},
             { "pl-PL", new Dictionary<string, string>() {
@@ -191,6 +208,7 @@ namespace NortaLin
                 { "Unable to download update", "Nie można pobrać aktualizacji" },
                 { "Close", "Zamknij" },
                 { "Installing", "Instalowanie" },
+                { "Update failed", "Aktualizacja nie powiodła się" },
                 { "Update successful", "Aktualizacja zakończona" }
             }},
             { "ru-RU", new Dictionary<string, string>() {
@@ -199,6 +217,7 @@ namespace NortaLin
                 { "Unable to download update", "Не удалось загрузить обновление" },
                 { "Close", "Закрыть" },
                 { "Installing", "Установка" },
+                { "Update failed", "Ошибка обновления" },
                 { "Update successful", "Обновление успешно" }
             }},
             { "tr-TR", new Dictionary<string, string>() {
@@ -207,6 +226,7 @@ namespace NortaLin
                 { "Unable to download update", "Güncellemeyi indiremiyor" },
                 { "Close", "Kapat" },
                 { "Installing", "Kuruluyor" },
+                { "Update failed", "Güncelleme başarısız" },
                 { "Update successful", "Güncelleme başarılı" }
             }},
             { "ko-KR", new Dictionary<string, string>() {
@@ -215,6 +235,7 @@ namespace NortaLin
                 { "Unable to download update", "업데이트를 다운로드할 수 없습니다" },
                 { "Close", "닫기" },
                 { "Installing", "설치 중" },
+                { "Update failed", "업데이트 실패" },
                 { "Update successful", "업데이트 완료" }
             }},
             { "ar-AE", new Dictionary<string, string>() {
@@ -223,6 +244,7 @@ namespace NortaLin
                 { "Unable to download update", "Unable to download update" },
                 { "Close", "Close" },
                 { "Installing", "جاري التثبيت" },
+                { "Update failed", "فشل التحديث" },
                 { "Update successful", "التحديث ناجح" }
             }},
             { "th-TH", new Dictionary<string, string>() {
@@ -231,6 +253,7 @@ namespace NortaLin
                 { "Unable to download update", "Unable to download update" },
                 { "Close", "Close" },
                 { "Installing", "กำลังติดตั้ง" },
+                { "Update failed", "อัปเดตไม่สำเร็จ" },
                 { "Update successful", "อัปเดตสำเร็จ" }
             }},
             { "pt-BR", new Dictionary<string, string>() {
@@ -239,6 +262,7 @@ namespace NortaLin
                 { "Unable to download update", "Não foi possível baixar a atualização" },
                 { "Close", "Fechar" },
                 { "Installing", "Instalando" },
+                { "Update failed", "Falha na atualização" },
                 { "Update successful", "Atualização concluída" }
             }},
             { "ro-RO", new Dictionary<string, string>() {
@@ -247,6 +271,7 @@ namespace NortaLin
                 { "Unable to download update", "Nu se poate descărca actualizarea" },
                 { "Close", "Închide" },
                 { "Installing", "Instalare" },
+                { "Update failed", "Actualizare eșuată" },
                 { "Update successful", "Actualizare reușită" }
             }},
             { "hr-HR", new Dictionary<string, string>() {
@@ -255,6 +280,7 @@ namespace NortaLin
                 { "Unable to download update", "Ne može se preuzeti ažuriranje" },
                 { "Close", "Zatvori" },
                 { "Installing", "Instalira se" },
+                { "Update failed", "Ažuriranje nije uspjelo" },
                 { "Update successful", "Ažuriranje uspješno" }
             }}
         };

@@ -4,6 +4,7 @@ using System.IO;
 using System.Management;
 using System.Linq;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
@@ -151,6 +152,11 @@ namespace NortaLin
                                     btnClose.Visibility = Visibility.Visible;
                                 });
                             }
+                            else if (!IsTrustedPackage(_installerPath))
+                            {
+                                WriteLog("Download finish, but the installer has no trusted signature. Exit updater when error");
+                                ShowUpdateFailed();
+                            }
                             else
                             {
                                 WriteLog("Download finish.");
@@ -245,6 +251,7 @@ namespace NortaLin
                         Verb = "runas",
                         UseShellExecute = true // Required for using the "runas" verb
                     };              
+                    bool installed = false;
 
                     try
                     {
@@ -258,11 +265,21 @@ namespace NortaLin
                             process.WaitForExit();
                             int exitCode = process.ExitCode;
                             WriteLog($"Process finished with exit code: {exitCode}");
+                            // 3010 and 1641 are successes that ask for or start a restart.
+                            installed = exitCode == 0 || exitCode == 3010 || exitCode == 1641;
                         }
                     }
                     catch (System.ComponentModel.Win32Exception ex)
                     {
                         WriteLog("Error launching installer: " + ex.Message);
+                    }
+
+                    // A declined elevation or a failed install keeps the window with the error
+                    // and Close.
+                    if (!installed)
+                    {
+                        ShowUpdateFailed();
+                        return;
                     }
 
                     Application.Current.Dispatcher.Invoke(async () =>
@@ -290,6 +307,47 @@ namespace NortaLin
             else
             { 
                 WriteLog("Installer file does not exist.");
+                ShowUpdateFailed();
+            }
+        }
+
+        private void ShowUpdateFailed()
+        {
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                lblStatus.Content = Lang.GetTranslation("Update failed");
+                btnClose.Visibility = Visibility.Visible;
+            });
+        }
+
+        /// <summary>
+        /// True only when the file carries a valid Authenticode signature that chains to a trusted
+        /// root, so an altered or unsigned package is not installed with elevated rights.
+        /// </summary>
+        private bool IsTrustedPackage(string filePath)
+        {
+            IntPtr path = Marshal.StringToHGlobalUni(filePath);
+            var fileInfo = new WINTRUST_FILE_INFO { cbStruct = Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)), pcwszFilePath = path };
+            IntPtr pFile = Marshal.AllocHGlobal(fileInfo.cbStruct);
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, pFile, false);
+                var data = new WINTRUST_DATA
+                {
+                    cbStruct = Marshal.SizeOf(typeof(WINTRUST_DATA)),
+                    dwUIChoice = WTD_UI_NONE,
+                    fdwRevocationChecks = WTD_REVOKE_NONE,
+                    dwUnionChoice = WTD_CHOICE_FILE,
+                    pFile = pFile
+                };
+                int result = WinVerifyTrust(IntPtr.Zero, WINTRUST_ACTION_GENERIC_VERIFY_V2, ref data);
+                WriteLog($"Signature check of {filePath}: 0x{result:X8}");
+                return result == 0;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pFile);
+                Marshal.FreeHGlobal(path);
             }
         }
 
@@ -330,7 +388,8 @@ namespace NortaLin
 
         private string GetAppPath()
         {
-            string programW6432 = Path.Combine(Environment.GetEnvironmentVariable("ProgramW6432"), "Alririo Intelligence Space", "AlririoIntelligenceSpace.exe");
+            // 32-bit Windows has no ProgramW6432, so the Program Files folder stands in for it.
+            string programW6432 = Path.Combine(Environment.GetEnvironmentVariable("ProgramW6432") ?? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Alririo Intelligence Space", "AlririoIntelligenceSpace.exe");
             if (File.Exists(programW6432))
             {
                 return programW6432;
@@ -379,6 +438,43 @@ namespace NortaLin
         // Window style constants
         private const int GWL_STYLE = -16;
         private const int WS_SYSMENU = 0x80000;
+        #endregion
+
+        #region Signature check
+        [DllImport("wintrust.dll")]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WINTRUST_DATA pWVTData);
+
+        private static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+        private const int WTD_UI_NONE = 2;
+        private const int WTD_REVOKE_NONE = 0;
+        private const int WTD_CHOICE_FILE = 1;
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WINTRUST_FILE_INFO
+        {
+            public int cbStruct;
+            public IntPtr pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WINTRUST_DATA
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public int dwUIChoice;
+            public int fdwRevocationChecks;
+            public int dwUnionChoice;
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public int dwProvFlags;
+            public int dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
         #endregion
     }
 }
