@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using AiSpaceHome.APIs;
 using AiSpaceHome.Models;
+using AiSpaceHome.Utilities;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -25,6 +26,23 @@ namespace AiSpaceHome.Tests
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>
+        /// Answers one request with the status and body.
+        /// </summary>
+        private static Task ServeOnce(HttpListener server, string prefix, int status, byte[] body)
+        {
+            server.Prefixes.Add(prefix);
+            server.Start();
+            return Task.Run(async () =>
+            {
+                var context = await server.GetContextAsync();
+                context.Response.StatusCode = status;
+                context.Response.ContentLength64 = body.Length;
+                await context.Response.OutputStream.WriteAsync(body);
+                context.Response.Close();
+            });
         }
 
         /// <summary>
@@ -53,15 +71,7 @@ namespace AiSpaceHome.Tests
             new Random(7).NextBytes(body);
             var prefix = $"http://127.0.0.1:{FreePort()}/";
             using var server = new HttpListener();
-            server.Prefixes.Add(prefix);
-            server.Start();
-            var serving = Task.Run(async () =>
-            {
-                var context = await server.GetContextAsync();
-                context.Response.ContentLength64 = body.Length;
-                await context.Response.OutputStream.WriteAsync(body);
-                context.Response.Close();
-            });
+            var serving = ServeOnce(server, prefix, 200, body);
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".msi");
 
             var events = await Download(prefix + "setup.msi", path);
@@ -85,6 +95,46 @@ namespace AiSpaceHome.Tests
             var error = Assert.Single(events);
             Assert.True(error.IsDownloadError);
             Assert.False(string.IsNullOrEmpty(error.Info.ErrorMessage));
+        }
+
+        [Fact]
+        public async Task AnErrorStatusReportsErrorAndWritesNoFile()
+        {
+            var prefix = $"http://127.0.0.1:{FreePort()}/";
+            using var server = new HttpListener();
+            var serving = ServeOnce(server, prefix, 404, new byte[64]);
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".msi");
+
+            var events = await Download(prefix + "setup.msi", path);
+            await serving;
+
+            Assert.True(Assert.Single(events).IsDownloadError);
+            Assert.False(File.Exists(path));
+        }
+
+        [Fact]
+        public async Task ATaskAddedWhileTheWorkerIsBusyStillRuns()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".msi");
+            var firstName = Guid.NewGuid().ToString();
+            var second = new TaskCompletionSource<Task<List<DownloadFileEventArgs>>>();
+            // A relative URL fails inside the worker's run, so the second task is added while the
+            // worker is still busy with the first.
+            HttpFastFileDownloader.Instance.RegisterFileDownloadProgressChanged(firstName, (name, sender, e) =>
+            {
+                if (name == firstName) second.TrySetResult(Download($"http://127.0.0.1:{FreePort()}/setup.msi", path));
+            });
+            HttpFastFileDownloader.Instance.AddTask(firstName, "setup.msi", path);
+
+            var events = await await second.Task.WaitAsync(TimeSpan.FromSeconds(60));
+
+            Assert.True(Assert.Single(events).IsDownloadError);
+        }
+
+        [Fact]
+        public void Bytes2MbKeepsTheFractionOfAMegabyte()
+        {
+            Assert.Equal(1.5, ASHUtility.Bytes2Mb(3 * 512 * 1024));
         }
     }
 }

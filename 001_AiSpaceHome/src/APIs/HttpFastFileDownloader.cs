@@ -34,7 +34,17 @@ namespace AiSpaceHome.APIs
             WorkerSupportsCancellation = true
         };
 
-        private HttpFastFileDownloader() { }
+        private HttpFastFileDownloader()
+        {
+            // A task queued while the worker was busy starts once that run has ended.
+            DownloadFileWorker.RunWorkerCompleted += (sender, e) =>
+            {
+                lock (DownloadTaskQueue)
+                {
+                    if (DownloadTaskQueue.Count > 0 && !DownloadFileWorker.IsBusy) DownloadFileWorker.RunWorkerAsync();
+                }
+            };
+        }
 
         public static HttpFastFileDownloader Instance => _.Value;
 
@@ -100,19 +110,25 @@ namespace AiSpaceHome.APIs
         }
 
         /// <summary>
-        /// Each worker run dequeues at most one task. An empty queue just logs and returns.
+        /// Each worker run dequeues at most one task. An empty queue just logs and returns. The
+        /// queue and the handler list are shared with the caller's thread, so both are used under
+        /// the queue's lock.
         /// </summary>
         private void OnDownloadFileWorkerDoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
-                if (DownloadTaskQueue.Count <= 0)
+                DownloadTask task;
+                lock (DownloadTaskQueue)
                 {
-                    Logger.LogInfo(TAG, "OnDownloadFileWorkerDoWork(), Stop download, there is no more Task.");
-                    return;
+                    if (DownloadTaskQueue.Count <= 0)
+                    {
+                        Logger.LogInfo(TAG, "OnDownloadFileWorkerDoWork(), Stop download, there is no more Task.");
+                        return;
+                    }
+                    task = DownloadTaskQueue.Dequeue();
+                    CheckHandlerList(task);
                 }
-                var task = DownloadTaskQueue.Dequeue();
-                CheckHandlerList(task);
                 StartDownload(task);
             }
             catch (Exception exception)
@@ -143,21 +159,24 @@ namespace AiSpaceHome.APIs
             try
             {
                 Logger.LogInfo(TAG, "AddTask(), " + task);
-                DownloadTaskQueue.Enqueue(task);
-                Logger.LogInfo(TAG, $"AddTask(), Task Size: {DownloadTaskQueue.Count}");
-                if (!IsDoWorkEventHandlerAdded)
+                lock (DownloadTaskQueue)
                 {
-                    DownloadFileWorker.DoWork += OnDownloadFileWorkerDoWork;
-                    IsDoWorkEventHandlerAdded = true;
+                    DownloadTaskQueue.Enqueue(task);
+                    Logger.LogInfo(TAG, $"AddTask(), Task Size: {DownloadTaskQueue.Count}");
+                    if (!IsDoWorkEventHandlerAdded)
+                    {
+                        DownloadFileWorker.DoWork += OnDownloadFileWorkerDoWork;
+                        IsDoWorkEventHandlerAdded = true;
+                    }
+                    // RunWorkerAsync throws InvalidOperationException on a busy worker. In that case
+                    // the task stays queued until the run ends.
+                    if (DownloadFileWorker.IsBusy)
+                    {
+                        Logger.LogInfo(TAG, "StartDownload(), DownloadFileWorker is Busy.");
+                        return;
+                    }
+                    DownloadFileWorker.RunWorkerAsync();
                 }
-                // RunWorkerAsync throws InvalidOperationException on a busy worker. In that case
-                // the task just stays queued.
-                if (DownloadFileWorker.IsBusy)
-                {
-                    Logger.LogInfo(TAG, "StartDownload(), DownloadFileWorker is Busy.");
-                    return;
-                }
-                DownloadFileWorker.RunWorkerAsync();
             }
             catch (Exception e)
             {
@@ -173,7 +192,7 @@ namespace AiSpaceHome.APIs
         {
             try
             {
-                DownloadTaskHandlerTupleList.Add(Tuple.Create(taskName, handler));
+                lock (DownloadTaskQueue) DownloadTaskHandlerTupleList.Add(Tuple.Create(taskName, handler));
                 Logger.LogInfo(TAG, "RegisterProductDownloadEvent(), Register: " + taskName + " finish.");
             }
             catch (Exception e)
@@ -221,7 +240,7 @@ namespace AiSpaceHome.APIs
         {
             try
             {
-                DownloadTaskQueue.Clear();
+                lock (DownloadTaskQueue) DownloadTaskQueue.Clear();
             }
             catch (Exception e)
             {

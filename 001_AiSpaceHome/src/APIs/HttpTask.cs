@@ -13,7 +13,7 @@ namespace AiSpaceHome.APIs
     {
         static readonly string TAG = "[HttpTask]";
         /// <summary>
-        /// Returns a new client on every call, each with a 15-second timeout.
+        /// Returns a new client on every call, each with a 15-second timeout; the caller disposes it.
         /// </summary>
         static readonly Func<HttpClient> HttpClientBuilder = () => new HttpClient
         {
@@ -27,7 +27,8 @@ namespace AiSpaceHome.APIs
         {
             try
             {
-                return await HttpClientBuilder().GetStringAsync(EnvUrls.ProductListUrl);
+                using (var client = HttpClientBuilder())
+                    return await client.GetStringAsync(EnvUrls.ProductListUrl);
             }
             catch (Exception)
             {
@@ -42,7 +43,8 @@ namespace AiSpaceHome.APIs
         {
             try
             {
-                return await HttpClientBuilder().GetByteArrayAsync(url);
+                using (var client = HttpClientBuilder())
+                    return await client.GetByteArrayAsync(url);
             }
             catch (Exception)
             {
@@ -96,13 +98,15 @@ namespace AiSpaceHome.APIs
 
         public static async Task FastDownloadFile(string httpTaskName, string url, string output, DownloadFileEventHandler handler)
         {
-            var httpClient = HttpClientBuilder();
+            using var httpClient = HttpClientBuilder();
             httpClient.Timeout = TimeSpan.FromSeconds(DOWNLOAD_FILE_TIME_OUT);
             var progressCompleted = new TaskCompletionSource<bool>();
 
             try
             {
-                var response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                using var response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                // An error status such as 404 goes to the catch below, so no error page is saved.
+                response.EnsureSuccessStatusCode();
                 var contentHeaders = response.Content.Headers;
                 // This is -1 when the server sends no Content-Length. Then no progress events are
                 // raised, only completion or error.

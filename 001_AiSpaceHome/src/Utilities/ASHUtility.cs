@@ -13,7 +13,7 @@ namespace AiSpaceHome.Utilities
         {
             try
             {
-                return bytes / 1024 / 1024;
+                return bytes / 1024d / 1024d;
             }
             catch
             {
