@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using AiSpaceHome.Utilities;
 using Xunit;
 using static AiSpaceHome.Utilities.SystemRequirementHelper;
@@ -10,6 +11,27 @@ namespace AiSpaceHome.Tests
     /// </summary>
     public class RequirementPopupTests
     {
+        /// <summary>
+        /// Runs one of GpuHelper's private comparisons, which CheckGPU applies to each adapter.
+        /// </summary>
+        private static bool Compare(string rule, params object[] args) =>
+            (bool)typeof(GpuHelper).GetMethod(rule, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+
+        [Fact]
+        public void AModelBelowTheMinimumSeriesFails()
+        {
+            Assert.False(Compare("CompareModel", "NVIDIA GeForce RTX 2060", "RTX", "RTX30xx"));
+            Assert.True(Compare("CompareModel", "NVIDIA GeForce RTX 3060", "RTX", "RTX30xx"));
+            Assert.False(Compare("CompareModel", "AMD Radeon RX 5700 XT", "RX", "RX6000"));
+        }
+
+        [Fact]
+        public void DriverVersionsCompareByNumber()
+        {
+            Assert.True(Compare("CompareDriverVersion", "10.0.1", "9.5"));
+            Assert.False(Compare("CompareDriverVersion", "9.5", "10.0.1"));
+        }
+
         [Fact]
         public void GpuMinimumNamesEachVendorWithAMinimumSeries()
         {

@@ -145,8 +145,9 @@ namespace AiSpaceHome.Utilities
                 try
                 {
                     using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController"))
+                    using (var adapters = searcher.Get())
                     {
-                        foreach (var managementObject in searcher.Get())
+                        foreach (var managementObject in adapters)
                         {
                             try
                             {
@@ -234,7 +235,8 @@ namespace AiSpaceHome.Utilities
                                         Console.WriteLine(TAG + " Checking GPU: NVIDIA");
                                         return CompareVendor(gpu.Vendor, gpuRequirement.NVIDIA.Vendor)&&
                                                         CompareModel(gpu.Model, gpuRequirement.NVIDIA.Model, gpuRequirement.NVIDIA.MinSeries) &&
-                                                        CompareDriverVersion(gpu.DriverVersion, gpuRequirement.NVIDIA.DriverVersion);
+                                                        CompareDriverVersion(gpu.DriverVersion, gpuRequirement.NVIDIA.DriverVersion) &&
+                                                        CompareVRAM(gpu.Vram, gpuRequirement.NVIDIA.VRAM);
                                     case "AMD":
                                         Console.WriteLine(TAG + " Checking GPU: AMD");
                                         return CompareVendor(gpu.Vendor, gpuRequirement.AMD.Vendor) &&
@@ -296,16 +298,20 @@ namespace AiSpaceHome.Utilities
                             {
                                 // 使用 Regex 解析 MinSeries（如 RTX20xx），提取前缀 (RTX) 和型号 (20)
                                 Console.WriteLine($"{TAG} CompareModel, have MinSeries {targetMinSeries} comparing");
-                                var match = Regex.Match(targetMinSeries, @"([A-Za-z\s]+)(\d+)");
+                                var match = Regex.Match(targetMinSeries, @"([A-Za-z\s]+)(\d+)([xX]*)");
                                 if (match.Success)
                                 {
                                     string targetPrefix = match.Groups[1].Value.Trim(); // RTX
-                                    int targetSeries = int.Parse(match.Groups[2].Value); // 20
+                                    // Each trailing x stands for one digit of the model number, so
+                                    // RTX20xx gives 2000 and compares with a model such as 2060.
+                                    int targetSeries = int.Parse(match.Groups[2].Value + new string('0', match.Groups[3].Length)); // 2000
 
                                     Console.WriteLine($"{TAG} CompareModel, targetPrefix=[{targetPrefix}], targetSeries=[{targetSeries}]");
 
                                     // 从 model 中截取对应位置的型号部分（如 RTX20xx）
-                                    int startIndex = model.IndexOf(targetPrefix) + targetPrefix.Length + 1; // 去掉前缀后开始
+                                    int startIndex = model.IndexOf(targetPrefix, StringComparison.OrdinalIgnoreCase) + targetPrefix.Length; // 去掉前缀后开始
+                                    while (startIndex < model.Length && char.IsWhiteSpace(model[startIndex]))
+                                        startIndex++;
                                     int endIndex = startIndex;
                                     while (endIndex < model.Length && char.IsDigit(model[endIndex]))
                                         endIndex++;
@@ -436,7 +442,11 @@ namespace AiSpaceHome.Utilities
                     if (!string.IsNullOrEmpty(version) && !string.IsNullOrEmpty(targetVersion))
                     {
                         Console.WriteLine($"{TAG} CompareDriverVersion, compare {version} and {targetVersion}");
-                        if (string.Compare(version, targetVersion, StringComparison.Ordinal) < 0)
+                        // Versions compare part by part as numbers, so 10.0 is above 9.5; text that
+                        // is no version keeps the ordinal comparison.
+                        if (Version.TryParse(version, out var current) && Version.TryParse(targetVersion, out var target)
+                            ? current < target
+                            : string.Compare(version, targetVersion, StringComparison.Ordinal) < 0)
                         {
                             Console.WriteLine($"{TAG} CompareDriverVersion, {version} < {targetVersion}");
                             isDriverVersionMatch = false;
@@ -447,7 +457,7 @@ namespace AiSpaceHome.Utilities
                 {
                     Logger.LogError("", ex.Message);
                 }
-                Console.WriteLine("", isDriverVersionMatch ? "Driver Version is valid." : "Driver Version is invalid.");
+                Logger.LogInfo("", isDriverVersionMatch ? "Driver Version is valid." : "Driver Version is invalid.");
                 return isDriverVersionMatch;
             }
 
