@@ -94,11 +94,12 @@ namespace AiSpaceHome
         private void UpdateDownloadProgressText(ListViewItem container, Product product)
         {
             var grid = FindVisualChild<Grid>(container, "ItemGrid");
-            if (grid == null) return;
+            // Only a downloading row shows the percentage, so a late progress change does not stack
+            // a downloading hint over another state's hint.
+            if (grid == null || product.State != CTAState.Downloading) return;
 
             var percentage = FindVisualChild<TextBlock>(grid, "DownloadingPercent");
-            // If no percent text exists yet, a downloading hint is added, even when the current
-            // hint belongs to another state.
+            // If no percent text exists yet, a downloading hint is added.
             if (percentage == null)
             {
                 percentage = CreatePercentTextBlock();

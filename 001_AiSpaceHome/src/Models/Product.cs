@@ -302,10 +302,11 @@ namespace AiSpaceHome.Models
 
             
 
-            // IsSupport has to be known before AppInstalling and IsInstalled are set, because
-            // their setters can run CalculateState, which reads it.
+            // IsSupport has to be known before IsInstalled is set, because its setter can run
+            // CalculateState, which reads it. AppInstalling goes straight to its field: its setter
+            // would run UpdateCTAState before State is set below.
             IsSupport = CheckDeviceSupport();
-            AppInstalling = appInstalling;
+            _appInstalling = appInstalling;
             DownloadStatus = downloadStatus;
             DownloadProgressPercent = downloadProgressPercent;
             // initialState must be set before IsInstalled and UpdateCTAState run, because

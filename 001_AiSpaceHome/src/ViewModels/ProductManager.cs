@@ -405,11 +405,21 @@ namespace AiSpaceHome.ViewModels
                             string destinationPath = Path.Combine(downloadsPath, fileName);
                             string extractPath = Path.Combine(downloadsPath, Path.GetFileNameWithoutExtension(fileName));
 
-                            if (IsInstallerZip(matchingProduct.InstallUrl))
+                            // This lambda's task is not awaited by the dispatcher call, so a failure
+                            // is handled here and the product leaves Installing.
+                            try
                             {
-                                await RegistryManager.ExtractZipAsync(destinationPath, extractPath, true);
+                                if (IsInstallerZip(matchingProduct.InstallUrl))
+                                {
+                                    await RegistryManager.ExtractZipAsync(destinationPath, extractPath, true);
+                                }
+                                await InstallProductAsync(matchingProduct, extractPath);
                             }
-                            await InstallProductAsync(matchingProduct, extractPath);
+                            catch (Exception ex)
+                            {
+                                matchingProduct.UpdateCTAState();
+                                Logger.LogException("Install Product Failed, Error:", ex);
+                            }
                         }
                     }
                     else if (e.IsDownloadError)

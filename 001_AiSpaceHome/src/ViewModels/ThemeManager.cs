@@ -17,7 +17,7 @@ namespace AiSpaceHome.ViewModels
         public static void SetAppTheme()
         {
             // Determine theme using system preference
-            var themeUri = new Uri(IsDarkTheme() ? "Styles/DarkTheme.xaml" : "Styles/DarkTheme.xaml", UriKind.Relative);
+            var themeUri = new Uri(IsDarkTheme() ? "Styles/DarkTheme.xaml" : "Styles/LightTheme.xaml", UriKind.Relative);
             ChangeTheme(themeUri);
         }
 

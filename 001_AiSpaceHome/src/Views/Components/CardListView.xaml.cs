@@ -41,7 +41,7 @@ namespace AiSpaceHome.Views.Components
     {
       // currentColumn and currentRow are not reset here, so AddCard places cards after the
       // previous list; ReorganizeCardsAfterUpdateded then lays them out again from the first cell.
-      CardList.Children.Clear();
+      CardListGrid.Children.Clear();
       
       foreach (var product in products)
       {
@@ -76,7 +76,7 @@ namespace AiSpaceHome.Views.Components
         card.Margin = new Thickness(0, 36, 0, 0); // 下移36px
       }
 
-      CardList.Children.Add(card);
+      CardListGrid.Children.Add(card);
 
       // 更新位置指针
       currentColumn++;
@@ -87,9 +87,9 @@ namespace AiSpaceHome.Views.Components
       }
 
       // 动态添加新的行定义
-      while (CardList.RowDefinitions.Count <= currentRow)
+      while (CardListGrid.RowDefinitions.Count <= currentRow)
       {
-        CardList.RowDefinitions.Add(new RowDefinition
+        CardListGrid.RowDefinitions.Add(new RowDefinition
         {
           Height = GridLength.Auto
         });
@@ -102,7 +102,7 @@ namespace AiSpaceHome.Views.Components
       currentColumn = 0;
       currentRow = 0;
 
-      foreach (var child in CardList.Children)
+      foreach (var child in CardListGrid.Children)
       {
         if (child is Card card)
         {
@@ -131,9 +131,9 @@ namespace AiSpaceHome.Views.Components
       }
 
       // 补足所需的行定义
-      while (CardList.RowDefinitions.Count <= currentRow)
+      while (CardListGrid.RowDefinitions.Count <= currentRow)
       {
-        CardList.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        CardListGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
       }
     }
 

@@ -120,6 +120,8 @@ namespace AiSpaceHome.Views.Components
             _currentBannerProducts = new List<Product>();
 
             this.Loaded += CarouselView_Loaded; // 在元件完成載入後才啟動計時器，確保資源已就緒
+            // Loaded starts the timer again when the view comes back.
+            this.Unloaded += (s, e) => timer.Stop();
 
             // 初始化计时器
             timer = new DispatcherTimer();
@@ -260,8 +262,9 @@ namespace AiSpaceHome.Views.Components
             UpdateCurrentItemBg();
 
             inStoryboard.Begin(this.CarouselTabControl);
-            // 啟動 timer
-            timer.Start();
+            // 啟動 timer, unless the pointer came onto the banner during the fade; leaving it
+            // starts the timer then.
+            if (ButtonLayer.Visibility != Visibility.Visible) timer.Start();
         }
 
         private void UpdateCurrentItemBg()
