@@ -27,17 +27,25 @@ namespace AiSpaceHome.Services
                 {
                     using (var pipeServer = new NamedPipeServerStream("aispipe", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
                     {
-                        pipeServer.WaitForConnection();
-                        using (var sr = new StreamReader(pipeServer))
+                        // A failed connection, such as a client that drops mid-message, loses only
+                        // its own message; the pipe is then created again for the next client.
+                        try
                         {
-                            string message = "";
-                            string temp = "";
-                            while ((temp = sr.ReadLine()) != null)
+                            pipeServer.WaitForConnection();
+                            using (var sr = new StreamReader(pipeServer))
                             {
-                                message += temp;
+                                string message = "";
+                                string temp = "";
+                                while ((temp = sr.ReadLine()) != null)
+                                {
+                                    message += temp;
+                                }
+                                if(!string.IsNullOrEmpty(message))
+                                    ProcessMessage(message);
                             }
-                            if(!string.IsNullOrEmpty(message))
-                                ProcessMessage(message);
+                        }
+                        catch (IOException)
+                        {
                         }
                     }
                 }

@@ -57,8 +57,11 @@ namespace AiSpaceHome.Utilities
                 {
                     // WaitForExit blocks until the process is gone. A failure on one process ends
                     // the loop and leaves the rest running.
-                    process.Kill();
-                    process.WaitForExit();
+                    using (process)
+                    {
+                        process.Kill();
+                        process.WaitForExit();
+                    }
                 }
             }
             catch (Exception)

@@ -32,8 +32,9 @@ namespace AiSpaceHome.Utilities
         private static void InitializeLogger()
         {
             EnsureLogDirectoryExists();
-            CreateOrUseExistingLogFile();
+            // The number comes from the files already there, so a run does not reopen file 0.
             UpdateCurrentLogFileNum();
+            CreateOrUseExistingLogFile();
             CleanupOldLogs();
             // Flushes and closes the current file when the process exits normally.
             AppDomain.CurrentDomain.ProcessExit += (sender, e) =>

@@ -53,11 +53,12 @@ namespace AiSpaceHome.Views.Components
         private string GetRAMInfo()
         {
             using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMemory"))
+            using (var modules = searcher.Get())
             {
                 ulong totalMemory = 0;
-                foreach (ManagementObject obj in searcher.Get())
+                foreach (ManagementObject obj in modules)
                 {
-                    totalMemory += (ulong)obj["Capacity"];
+                    using (obj) totalMemory += (ulong)obj["Capacity"];
                 }
                 // Integer division truncates to whole gigabytes, so 17179869184 bytes shows "16
                 // GB" and 8.5 GB of modules shows "8 GB".
@@ -117,11 +118,15 @@ namespace AiSpaceHome.Views.Components
         {
             List<string> gpuList = new List<string>();
             using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController"))
+            using (var adapters = searcher.Get())
             {
-                foreach (ManagementObject obj in searcher.Get())
+                foreach (ManagementObject obj in adapters)
                 {
-                    string gpuName = obj["Name"] as string;
-                    gpuList.Add(gpuName);
+                    using (obj)
+                    {
+                        string gpuName = obj["Name"] as string;
+                        gpuList.Add(gpuName);
+                    }
                 }
             }
             return gpuList;
