@@ -145,17 +145,13 @@ namespace NortaLin
                             if (e.Error != null)
                             {
                                 WriteLog("Download failed. " + e.Error.Message);
-                                Application.Current.Dispatcher.Invoke(() =>
-                                {
-                                    lblStatus.Content = Lang.GetTranslation("Unable to download update");
-                                    WriteLog("Exit updater when error");
-                                    btnClose.Visibility = Visibility.Visible;
-                                });
+                                WriteLog("Exit updater when error");
+                                ShowError("Unable to download update");
                             }
                             else if (!IsTrustedPackage(_installerPath))
                             {
                                 WriteLog("Download finish, but the installer has no trusted signature. Exit updater when error");
-                                ShowUpdateFailed();
+                                ShowError("Update failed");
                             }
                             else
                             {
@@ -278,7 +274,7 @@ namespace NortaLin
                     // and Close.
                     if (!installed)
                     {
-                        ShowUpdateFailed();
+                        ShowError("Update failed");
                         return;
                     }
 
@@ -307,15 +303,18 @@ namespace NortaLin
             else
             { 
                 WriteLog("Installer file does not exist.");
-                ShowUpdateFailed();
+                ShowError("Update failed");
             }
         }
 
-        private void ShowUpdateFailed()
+        /// <summary>
+        /// Shows the translated message with Close, which ends the updater.
+        /// </summary>
+        private void ShowError(string message)
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                lblStatus.Content = Lang.GetTranslation("Update failed");
+                lblStatus.Content = Lang.GetTranslation(message);
                 btnClose.Visibility = Visibility.Visible;
             });
         }
