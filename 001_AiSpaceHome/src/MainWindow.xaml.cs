@@ -102,7 +102,7 @@ namespace AiSpaceHome
             CacheFileManager.SaveFile(_productList);
             // Set before the second notification, so handlers reading it already see the refresh
             // as finished.
-            ProductManager.IsDownloadedpProductListFinished = true;
+            ProductManager.IsDownloadedProductListFinished = true;
 
             // 通知已获取Product List，执行对应显示逻辑
             EventHandlers.NotifyProductFetched(_productList);

@@ -52,7 +52,7 @@ namespace AiSpaceHome.Tests
         {
             var requirement = new SystemRequirement { Whitelist = new List<string> { "Predator PH16-72" } };
 
-            Assert.False(GpuHelper.CheckWhiteListIsVaild(requirement, out string text));
+            Assert.False(GpuHelper.CheckWhiteListIsValid(requirement, out string text));
             Assert.Equal("Current device does not support", text);
         }
     }

@@ -28,9 +28,9 @@ namespace AiSpaceHome.APIs
             get
             {
                 var urlFromRegistry = ReadRegistry(PRODUCT_LIST_URL_KEY);
-                var isUrlVaild = !string.IsNullOrEmpty(urlFromRegistry) && UrlFormatVerifier(urlFromRegistry);
-                DebugLogger($"GetProductListUrl(), url: {urlFromRegistry} , isUrlVaild: {isUrlVaild}");
-                return isUrlVaild ? urlFromRegistry : PRO_PRODUCT_LIST_URL;
+                var isUrlValid = !string.IsNullOrEmpty(urlFromRegistry) && UrlFormatVerifier(urlFromRegistry);
+                DebugLogger($"GetProductListUrl(), url: {urlFromRegistry} , isUrlValid: {isUrlValid}");
+                return isUrlValid ? urlFromRegistry : PRO_PRODUCT_LIST_URL;
             }
         }
         

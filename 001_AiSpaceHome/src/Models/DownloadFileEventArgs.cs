@@ -57,21 +57,21 @@ namespace AiSpaceHome.Models
             /// <summary>
             /// A percentage of -1 marks an error; the byte counts keep their defaults.
             /// </summary>
-            public static DownloadInfo OnError(string errorMesssage)
+            public static DownloadInfo OnError(string errorMessage)
             {
                 return new DownloadInfo
                 {
-                    ErrorMessage = errorMesssage,
+                    ErrorMessage = errorMessage,
                     ProgressPercentage = -1
                 };
             }
 
-            public static DownloadInfo OnDownloading(int percentage, long toatlBytes, long readBytes)
+            public static DownloadInfo OnDownloading(int percentage, long totalBytes, long readBytes)
             {
                 return new DownloadInfo
                 {
                     ProgressPercentage = percentage,
-                    TotalBytes = toatlBytes,
+                    TotalBytes = totalBytes,
                     ReadBytes = readBytes
                 };
             }
@@ -101,10 +101,10 @@ namespace AiSpaceHome.Models
             return new DownloadFileEventArgs(status, info);
         }
 
-        public static DownloadFileEventArgs OnDownloading(int percentage, long toatlBytes, long readBytes)
+        public static DownloadFileEventArgs OnDownloading(int percentage, long totalBytes, long readBytes)
         {
             return new DownloadFileEventArgs(DownloadStatus.Downloading,
-                DownloadInfo.OnDownloading(percentage, toatlBytes, readBytes));
+                DownloadInfo.OnDownloading(percentage, totalBytes, readBytes));
         }
 
         public static DownloadFileEventArgs OnError(string errorMessage)

@@ -330,7 +330,7 @@ namespace AiSpaceHome.Models
             if (this.systemRequirement.Whitelist != null && this.systemRequirement.Whitelist.Count > 0)
             {
                 string errorMessage;
-                this.IsWhiteListValid = GpuHelper.CheckWhiteListIsVaild(this.systemRequirement, out errorMessage);
+                this.IsWhiteListValid = GpuHelper.CheckWhiteListIsValid(this.systemRequirement, out errorMessage);
                 this.WhiteListInValidTxt = errorMessage;
             }
             else
@@ -568,11 +568,11 @@ namespace AiSpaceHome.Models
         }
 
         //thumbnail ONLY
-        public BitmapImage GetThumbnaiBitmap()
+        public BitmapImage GetThumbnailBitmap()
         {
             // When no cached thumbnail exists, an uninitialized BitmapImage is returned instead of
             // null.
-            BitmapImage thumbnaiBitmap = new BitmapImage();
+            BitmapImage thumbnailBitmap = new BitmapImage();
             var NoSpaceUuid = Uuid.Replace(" ", "");
             string folderPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "alririo", "ai-space-home", "Cache");
 
@@ -583,10 +583,10 @@ namespace AiSpaceHome.Models
 
                 if (System.IO.File.Exists(fullPath))
                 {
-                    thumbnaiBitmap = LoadImage(fullPath);
+                    thumbnailBitmap = LoadImage(fullPath);
                 }
             }
-            return thumbnaiBitmap;
+            return thumbnailBitmap;
         }
 
         private BitmapImage LoadImage(string path)

@@ -78,7 +78,7 @@ namespace AiSpaceHome.Utilities
         /// <summary>
         /// (InstallStatus, InstallPath) that the app's own installer writes.
         /// </summary>
-        public static (string, string) GetCustumAppsRegistryValue(string uuid)
+        public static (string, string) GetCustomAppsRegistryValue(string uuid)
         {
             return ReadValues(RegistryHive.CurrentUser, RegistryView.Default, $@"{CUSTOM_APPS_KEY_PATH}\{uuid}", "InstallStatus", "InstallPath");
         }

@@ -67,10 +67,10 @@ namespace AiSpaceHome.Utilities
             private static readonly string whitelistInvalidTxt = _stringResourceManager.GetString("POPUP_WHITELIST_INVALID_TEXT");
             private static readonly string systemModel = ApplicationManager.GetSystemModel();
 
-            public static bool CheckWhiteListIsVaild(SystemRequirement systemRequirement, out string whitelistInvalidTxt)
+            public static bool CheckWhiteListIsValid(SystemRequirement systemRequirement, out string whitelistInvalidTxt)
             {
                 // 白名单未通过显示白名单无效文案
-                if (!CheckWhilteList(systemModel, systemRequirement.Whitelist))
+                if (!CheckWhiteList(systemModel, systemRequirement.Whitelist))
                 {
                     whitelistInvalidTxt = SystemRequirementHelper.GpuHelper.whitelistInvalidTxt;
                     return false;
@@ -117,7 +117,7 @@ namespace AiSpaceHome.Utilities
             public static bool CheckSystemRequirement(SystemRequirement systemRequirement)
             {
                 // 白名单匹配的产品，提前认为硬件满足最低要求
-                if (CheckWhilteList(systemModel, systemRequirement.Whitelist))
+                if (CheckWhiteList(systemModel, systemRequirement.Whitelist))
                 {
                     Console.WriteLine(TAG + " CheckSystemRequirement, system model " + systemModel + " FOUND in whitelist");
                     return true;
@@ -622,7 +622,7 @@ namespace AiSpaceHome.Utilities
             /// <param name="systemModel"></param>
             /// <param name="whitelist"></param>
             /// <returns></returns>
-            private static bool CheckWhilteList(string systemModel, List<string> whitelist)
+            private static bool CheckWhiteList(string systemModel, List<string> whitelist)
             {
                 bool isWhitelist = false;
                 try

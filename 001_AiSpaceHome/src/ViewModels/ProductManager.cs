@@ -22,7 +22,7 @@ namespace AiSpaceHome.ViewModels
         public const int DOWNLOAD_MAX_PROGRESS_VALUE = 100;
         public const int DOWNLOAD_MIN_PROGRESS_VALUE = 0;
         //
-        public static bool IsDownloadedpProductListFinished = false;
+        public static bool IsDownloadedProductListFinished = false;
         // static instance
         private static ProductManager instance;
         // product list
@@ -467,7 +467,7 @@ namespace AiSpaceHome.ViewModels
                     product.Uuid.IndexOf("Desktop Utilities", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     // Add special case for AI Creator Space
-                    (string _, filePath) = RegistryManager.GetCustumAppsRegistryValue(product.Uuid);
+                    (string _, filePath) = RegistryManager.GetCustomAppsRegistryValue(product.Uuid);
                 }
                 else
                 {
@@ -485,9 +485,9 @@ namespace AiSpaceHome.ViewModels
                 }
 
                 var args = "";
-                if (ApplicationManager.SplitCommand(filePath) is var (fistPath, remainArgs))
+                if (ApplicationManager.SplitCommand(filePath) is var (executablePath, remainArgs))
                 {
-                    filePath = fistPath;
+                    filePath = executablePath;
                     args = remainArgs;
                     Console.WriteLine(TAG + " After SplitCommand, FilePath:" + filePath + ", Args:" + args);
                 }
@@ -572,7 +572,7 @@ namespace AiSpaceHome.ViewModels
                 }
 
 
-                var proccessInfo = new ProcessStartInfo   // MSI installer file
+                var processInfo = new ProcessStartInfo   // MSI installer file
                 {
                     FileName = filePath,
                     Arguments = "",
@@ -581,7 +581,7 @@ namespace AiSpaceHome.ViewModels
                 };
 
 
-                using (Process? process = Process.Start(proccessInfo))
+                using (Process? process = Process.Start(processInfo))
                 {
                     if (process != null)
                     {

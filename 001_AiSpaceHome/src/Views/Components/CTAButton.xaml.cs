@@ -144,7 +144,7 @@ namespace AiSpaceHome.Views.Components
             Product.Path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", Path.GetFileName(Product.InstallUrl));
             // Until the product list download has finished, the click only sets Path and starts
             // nothing.
-            if (ProductManager.IsDownloadedpProductListFinished)
+            if (ProductManager.IsDownloadedProductListFinished)
             {
               ProductManager.DownloadProduct(Product);
             }

@@ -85,7 +85,7 @@ namespace AiSpaceHome.Views.Components
         {
             Console.WriteLine($"{TAG} {p.Name} card style :{p.BgStyle}!");
             CardName.Text = p?.Name ?? "";
-            ThumbnailImg.Source = p?.GetThumbnaiBitmap();
+            ThumbnailImg.Source = p?.GetThumbnailBitmap();
             CardSubtitle.Text = p?.LocalizedSubtitle ?? "";
             // The badge text is set for every card but shown only in the ComingSoon state.
             CardBadge.Text = comingSoonBadgeTxt;

@@ -40,7 +40,7 @@ namespace AiSpaceHome.Views.Components
     public void UpdateCardList(List<Product> products)
     {
       // currentColumn and currentRow are not reset here, so AddCard places cards after the
-      // previous list; ReorganizeCardsAfterUpdateded then lays them out again from the first cell.
+      // previous list; ReorganizeCardsAfterUpdated then lays them out again from the first cell.
       CardListGrid.Children.Clear();
       
       foreach (var product in products)
@@ -48,7 +48,7 @@ namespace AiSpaceHome.Views.Components
         var card = new Card(product);
         AddCard(card);
       }
-      ReorganizeCardsAfterUpdateded();
+      ReorganizeCardsAfterUpdated();
     }
 
     private void AddCard(Card card) 
@@ -97,7 +97,7 @@ namespace AiSpaceHome.Views.Components
     }
 
     //重新排列产品卡片布局, 安装状态变更后调用
-    private void ReorganizeCardsAfterUpdateded()
+    private void ReorganizeCardsAfterUpdated()
     {
       currentColumn = 0;
       currentRow = 0;

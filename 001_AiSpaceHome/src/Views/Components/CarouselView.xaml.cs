@@ -196,7 +196,7 @@ namespace AiSpaceHome.Views.Components
             if (product != null)
             {
                 bool isComingSoon = product.State == CTAState.ComingSoon;
-                Visibility compingSoonBadge = isComingSoon ? Visibility.Visible : Visibility.Collapsed;
+                Visibility comingSoonBadge = isComingSoon ? Visibility.Visible : Visibility.Collapsed;
                 Visibility ctaBtn = isComingSoon ? Visibility.Collapsed : Visibility.Visible;
                 // Takes the first ContentPresenter in a depth-first search of the TabControl's
                 // visual tree.
@@ -208,7 +208,7 @@ namespace AiSpaceHome.Views.Components
                     if (badge != null && btn != null)
                     {
                         badge.Text = comingSoonBadgeTxt;
-                        badge.Visibility = compingSoonBadge;
+                        badge.Visibility = comingSoonBadge;
                         btn.Visibility = ctaBtn;
                     }
                 }
