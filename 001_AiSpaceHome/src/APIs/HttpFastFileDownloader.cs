@@ -16,7 +16,7 @@ namespace AiSpaceHome.APIs
     {
         private const string TAG = "[HttpFastFileDownloader]";
 
-        private static readonly Lazy<HttpFastFileDownloader> _ = new Lazy<HttpFastFileDownloader>(() =>
+        private static readonly Lazy<HttpFastFileDownloader> LazyInstance = new Lazy<HttpFastFileDownloader>(() =>
         {
             return new HttpFastFileDownloader();
         });
@@ -46,7 +46,7 @@ namespace AiSpaceHome.APIs
             };
         }
 
-        public static HttpFastFileDownloader Instance => _.Value;
+        public static HttpFastFileDownloader Instance => LazyInstance.Value;
 
         public event DownloadFileEventHandler FileDownloadEventHandler;
 

@@ -35,12 +35,12 @@ namespace AiSpaceHome.Models
 
 
     [Serializable]
-    public delegate void ProductEventHandler(object sender, ProductEventArgs __);
+    public delegate void ProductEventHandler(object sender, ProductEventArgs e);
 
     /// <summary>
     /// httpTaskName is the DownloadTask's Name. In the shown code, sender is the HttpClient doing
     /// the download.
     /// </summary>
     [Serializable]
-    public delegate void DownloadFileEventHandler(string httpTaskName, object sender, DownloadFileEventArgs __);
+    public delegate void DownloadFileEventHandler(string httpTaskName, object sender, DownloadFileEventArgs e);
 }

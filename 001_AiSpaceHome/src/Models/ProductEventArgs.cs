@@ -6,17 +6,17 @@ namespace AiSpaceHome.Models
     {
         public Product Product { get; set; }
 
-        public ProductEventArgs(Product d)
+        public ProductEventArgs(Product product)
         {
-            Product = d;
+            Product = product;
         }
 
         /// <summary>
         /// Shorthand for the constructor; the product is stored as given.
         /// </summary>
-        public static ProductEventArgs Of(Product d)
+        public static ProductEventArgs Of(Product product)
         {
-            return new ProductEventArgs(d);
+            return new ProductEventArgs(product);
         }
     }
 }

@@ -20,12 +20,12 @@ namespace AiSpaceHome.Utilities
         private const string WOW_UNINSTALL_KEY_PATH = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
         private const string CUSTOM_APPS_KEY_PATH = @"Software\Alririo\DormeRex\APPs";
 
-        private static readonly Lazy<RegistryManager> _ = new Lazy<RegistryManager>(() => new RegistryManager());
+        private static readonly Lazy<RegistryManager> _lazyInstance = new Lazy<RegistryManager>(() => new RegistryManager());
 
         private readonly RegistryMonitor _uninstallMonitor = new RegistryMonitor(RegistryHive.LocalMachine, UNINSTALL_KEY_PATH);
         private readonly RegistryMonitor _wowUninstallMonitor = new RegistryMonitor(RegistryHive.LocalMachine, WOW_UNINSTALL_KEY_PATH);
 
-        public static RegistryManager Instance => _.Value;
+        public static RegistryManager Instance => _lazyInstance.Value;
 
         /// <summary>
         /// Raised on a monitor thread, once for each product whose Uuid does not contain
