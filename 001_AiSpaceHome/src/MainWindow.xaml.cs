@@ -67,13 +67,13 @@ namespace AiSpaceHome
             string version = ApplicationManager.GetAppVersion();
             string systemModel = ApplicationManager.GetSystemModel();
             string systemLanguage = System.Globalization.CultureInfo.CurrentUICulture.Name;
-            bool systemTheme = ThemeManager.IsDarkTheme();
+            bool isDarkTheme = ThemeManager.IsDarkTheme();
 
             Logger.LogInfo("", "=====================================================");
             Logger.LogInfo("App version:", version);
             Logger.LogInfo("Device Model:", systemModel);
             Logger.LogInfo("Device Display Language:", systemLanguage);
-            Logger.LogInfo("Device Theme:", systemTheme ? "Dark Theme" : "Light Theme");
+            Logger.LogInfo("Device Theme:", isDarkTheme ? "Dark Theme" : "Light Theme");
             Logger.LogInfo("", "=====================================================");
         }
 

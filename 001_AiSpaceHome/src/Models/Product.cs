@@ -376,20 +376,20 @@ namespace AiSpaceHome.Models
         private bool CheckRegularInstalled()
         {
             // check registry value "InstallPath"
-            string registryPath_64 = RegistryManager.GetRegistryValue(RegistryKey).Item2;  // {64bit registry value}
-            string registryPath_32 = RegistryManager.Get32RegistryValue(RegistryKey).Item2;  // {32bit registry value}
+            string installPath64 = RegistryManager.GetRegistryValue(RegistryKey).Item2;  // {64bit registry value}
+            string installPath32 = RegistryManager.Get32RegistryValue(RegistryKey).Item2;  // {32bit registry value}
 
-            string target64BitKeyValue = System.IO.Path.Combine(registryPath_64, Launcher);  // 2.use install path and file name to get the pathName of the installed file
-            string target32BitKeyValue = System.IO.Path.Combine(registryPath_32, Launcher);  // 2.use install path and file name to get the pathName of the installed file
+            string launcherPath64 = System.IO.Path.Combine(installPath64, Launcher);  // 2.use install path and file name to get the pathName of the installed file
+            string launcherPath32 = System.IO.Path.Combine(installPath32, Launcher);  // 2.use install path and file name to get the pathName of the installed file
 
             // The 64-bit registry location is tried first. A launcher found under either view
             // counts as installed.
-            if (System.IO.File.Exists(target64BitKeyValue))
+            if (System.IO.File.Exists(launcherPath64))
             {
                 Console.WriteLine("[Product.cs],CheckRegularInstalled(): " + Name + " => " + Launcher + " EXIST in 64!");
                 return true;
             }
-            else if (System.IO.File.Exists(target32BitKeyValue))
+            else if (System.IO.File.Exists(launcherPath32))
             {
                 Console.WriteLine("[Product.cs],CheckRegularInstalled(): " + Name + " =>" + Launcher + " EXIST in 32!");
                 return true;
@@ -446,10 +446,10 @@ namespace AiSpaceHome.Models
 
         private bool CheckProCamIn32bitPath()
         {
-            string registryPath = RegistryManager.Get32RegistryValue("Overwolf").Item2; // c:\Program Files (x86)\Overwolf
-            string targetKeyValue = System.IO.Path.Combine(registryPath, "OverwolfLauncher.exe");
+            string installPath = RegistryManager.Get32RegistryValue("Overwolf").Item2; // c:\Program Files (x86)\Overwolf
+            string launcherPath = System.IO.Path.Combine(installPath, "OverwolfLauncher.exe");
 
-            if (System.IO.File.Exists(targetKeyValue))
+            if (System.IO.File.Exists(launcherPath))
             {
                 return true;
             }

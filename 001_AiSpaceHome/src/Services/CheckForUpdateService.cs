@@ -184,10 +184,10 @@ namespace AiSpaceHome.Services
                     {
                         // Checked on every pass, and once set the override URL stays for all later
                         // passes.
-                        var checkDevEnvironment = ApplicationManager.CheckDevEnvironment();
-                        if (!string.IsNullOrEmpty(checkDevEnvironment))
+                        var devAutoUpdaterUrl = ApplicationManager.CheckDevEnvironment();
+                        if (!string.IsNullOrEmpty(devAutoUpdaterUrl))
                         {
-                            _autoUpdaterConfigURL = checkDevEnvironment;
+                            _autoUpdaterConfigURL = devAutoUpdaterUrl;
                         }
 
                         Logger.LogInfo("", $"autoUpdater.xml URL = {_autoUpdaterConfigURL}");

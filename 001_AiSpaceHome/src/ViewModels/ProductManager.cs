@@ -37,10 +37,10 @@ namespace AiSpaceHome.ViewModels
 
         private readonly HttpFastFileDownloader HttpFastFileDownloader = HttpFastFileDownloader.Instance;
 
-        private readonly string DefaultModelsFolderPath = Path.Combine(AppContext.BaseDirectory, "Models", "app-list.json");
+        private readonly string DefaultAppListFilePath = Path.Combine(AppContext.BaseDirectory, "Models", "app-list.json");
 
         // if we want to process & save json in this app, we must save in AppData folder 
-        private readonly string[] AppDataModelsFolderPath = ["alririo", "ai-space-home", "Models", "app-list.json"];
+        private readonly string[] AppDataAppListFilePath = ["alririo", "ai-space-home", "Models", "app-list.json"];
 
         private readonly string ImageDownloadPath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
@@ -58,19 +58,19 @@ namespace AiSpaceHome.ViewModels
         public List<Product> ReadLocalAppList()
         {
 
-            if (!File.Exists(DefaultModelsFolderPath))
+            if (!File.Exists(DefaultAppListFilePath))
             {
-                throw new FileNotFoundException($"The local applist file at path {DefaultModelsFolderPath} not found.");
+                throw new FileNotFoundException($"The local applist file at path {DefaultAppListFilePath} not found.");
             }
 
 
-            if (!AppDataDirManager.IsFileEmpty(AppDataDirManager.SubDirType.Local, AppDataModelsFolderPath))
+            if (!AppDataDirManager.IsFileEmpty(AppDataDirManager.SubDirType.Local, AppDataAppListFilePath))
             {  // use the latest one which are downloaded  from cloud
-                return Json2ProductList(AppDataDirManager.PathOf(AppDataDirManager.SubDirType.Local, AppDataModelsFolderPath));
+                return Json2ProductList(AppDataDirManager.PathOf(AppDataDirManager.SubDirType.Local, AppDataAppListFilePath));
             }
 
             // using default app-list
-            return Json2ProductList(DefaultModelsFolderPath);
+            return Json2ProductList(DefaultAppListFilePath);
         }
 
         private List<Product> Json2ProductList(string filePath)
@@ -81,7 +81,7 @@ namespace AiSpaceHome.ViewModels
                 string json = File.ReadAllText(filePath);
 
                 // write json to AppData folder  for latest used cache
-                AppDataDirManager.WriteFile(AppDataDirManager.SubDirType.Local, json, AppDataModelsFolderPath);
+                AppDataDirManager.WriteFile(AppDataDirManager.SubDirType.Local, json, AppDataAppListFilePath);
 
                 JArray jsonArray = JArray.Parse(json);
 
@@ -91,9 +91,9 @@ namespace AiSpaceHome.ViewModels
             {
                 Logger.LogException("Parsing local applist json to List<Product> Fail!! APPDATA path:" + filePath + ", reason:", ex, nameof(Json2ProductList));
                 // using default app-list
-                if (filePath != DefaultModelsFolderPath)
+                if (filePath != DefaultAppListFilePath)
                 {
-                    Json2ProductList(DefaultModelsFolderPath);
+                    Json2ProductList(DefaultAppListFilePath);
                 }
                 return CurrentProductList;
             }
@@ -110,7 +110,7 @@ namespace AiSpaceHome.ViewModels
                 {
 
                     // write json to AppData folder  for latest used cache
-                    AppDataDirManager.WriteFile(AppDataDirManager.SubDirType.Local, products, AppDataModelsFolderPath);
+                    AppDataDirManager.WriteFile(AppDataDirManager.SubDirType.Local, products, AppDataAppListFilePath);
 
                     JArray productArray = JArray.Parse(products);
                     List<Product> updateProductList = new List<Product>();
@@ -258,11 +258,11 @@ namespace AiSpaceHome.ViewModels
         }
 
         // Download images for a single product
-        private async Task HandleDownloadedImgs(string url, string productName, int imageNumber)
+        private async Task HandleDownloadedImgs(string url, string productUuid, int imageNumber)
         {
             try
             {
-                Console.WriteLine(TAG + " Imgs download of " + productName + " with URL: " + url);
+                Console.WriteLine(TAG + " Imgs download of " + productUuid + " with URL: " + url);
 
                 byte[] imageData = await HttpTask.GetImageAsync(url);
                 if (imageData.Length == 0)
@@ -270,10 +270,10 @@ namespace AiSpaceHome.ViewModels
                     return;
                 }
 
-                productName = productName.Replace(" ", "");
+                productUuid = productUuid.Replace(" ", "");
 
                 // Format the new file name
-                string fileName = $"{productName}_image{imageNumber}.png";
+                string fileName = $"{productUuid}_image{imageNumber}.png";
                 string filePath = System.IO.Path.Combine(ImageDownloadPath, fileName);
 
                 // Write the content to a new file using FileStream with a larger buffer size
@@ -291,7 +291,7 @@ namespace AiSpaceHome.ViewModels
         }
 
         // Download a single product image
-        private async Task HandleDownloadSingleImage(string url, string productName, string productKey)
+        private async Task HandleDownloadSingleImage(string url, string productUuid, string imageKind)
         {
             try
             {
@@ -302,10 +302,10 @@ namespace AiSpaceHome.ViewModels
                     return;
                 }
 
-                productName = productName.Replace(" ", "");
+                productUuid = productUuid.Replace(" ", "");
 
                 // Format the new file name
-                string fileName = $"{productName}_{productKey}.png";
+                string fileName = $"{productUuid}_{imageKind}.png";
                 string filePath = System.IO.Path.Combine(ImageDownloadPath, fileName);
 
                 // Write the content to a new file using FileStream with a larger buffer size
@@ -472,9 +472,9 @@ namespace AiSpaceHome.ViewModels
                 else
                 {
 
-                    (string _, string hkcuFilePath) = RegistryManager.GetRegistryValue(product.RegistryKey);
-                    (string _, string hkreFilePath) = RegistryManager.Get32RegistryValue(product.RegistryKey);
-                    string registryBaseDir = !string.IsNullOrEmpty(hkcuFilePath) ? hkcuFilePath : hkreFilePath;
+                    (string _, string installLocation64) = RegistryManager.GetRegistryValue(product.RegistryKey);
+                    (string _, string installLocation32) = RegistryManager.Get32RegistryValue(product.RegistryKey);
+                    string registryBaseDir = !string.IsNullOrEmpty(installLocation64) ? installLocation64 : installLocation32;
                     if (!String.IsNullOrEmpty(registryBaseDir))
                     {
                         filePath = Path.Combine(registryBaseDir, product.Launcher);

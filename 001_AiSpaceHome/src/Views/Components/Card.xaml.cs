@@ -375,7 +375,7 @@ namespace AiSpaceHome.Views.Components
 
         private void CheckOverwolfExist()
         {
-            var (defaultPath, programFilesPath) = RegistryManager.Get32RegistryValue("Overwolf");
+            var (_, programFilesPath) = RegistryManager.Get32RegistryValue("Overwolf");
             string filePath = Path.Combine(programFilesPath, "OverwolfLauncher.exe");
 
             if (File.Exists(filePath))

@@ -196,8 +196,8 @@ namespace AiSpaceHome.Views.Components
             if (product != null)
             {
                 bool isComingSoon = product.State == CTAState.ComingSoon;
-                Visibility comingSoonBadge = isComingSoon ? Visibility.Visible : Visibility.Collapsed;
-                Visibility ctaBtn = isComingSoon ? Visibility.Collapsed : Visibility.Visible;
+                Visibility badgeVisibility = isComingSoon ? Visibility.Visible : Visibility.Collapsed;
+                Visibility ctaBtnVisibility = isComingSoon ? Visibility.Collapsed : Visibility.Visible;
                 // Takes the first ContentPresenter in a depth-first search of the TabControl's
                 // visual tree.
                 var container = FindVisualChild<ContentPresenter>(CarouselTabControl);
@@ -208,8 +208,8 @@ namespace AiSpaceHome.Views.Components
                     if (badge != null && btn != null)
                     {
                         badge.Text = comingSoonBadgeTxt;
-                        badge.Visibility = comingSoonBadge;
-                        btn.Visibility = ctaBtn;
+                        badge.Visibility = badgeVisibility;
+                        btn.Visibility = ctaBtnVisibility;
                     }
                 }
             }

@@ -14,7 +14,7 @@ namespace AiSpaceHome.Views.Components
     /// </summary>
     public partial class ProductSliderMask : UserControl
     {
-        private const double MinWidth = 1080;
+        private const double MinSliderWidth = 1080;
         /// <summary>
         /// Equals 36/11, so a 1080 width gives a 330 height and 1120 gives about 342.2.
         /// </summary>
@@ -35,7 +35,7 @@ namespace AiSpaceHome.Views.Components
         private void Slider_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Width is clamped to 1080–1120 regardless of the available size.
-            var finalWidth = Math.Min(1120, Math.Max(MinWidth, e.NewSize.Width));
+            var finalWidth = Math.Min(1120, Math.Max(MinSliderWidth, e.NewSize.Width));
             var finalHeight = finalWidth / AspectRatio;
 
             RootGrid.Width = finalWidth;
