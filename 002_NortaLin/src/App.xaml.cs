@@ -15,11 +15,10 @@ namespace NortaLin
 
             var updaterWindow = new MainWindow();
 
-            string[] arguments = e.Args;
             string downloadUrl = string.Empty;
             bool showInstaller = false;
 
-            foreach (string arg in arguments)
+            foreach (string arg in e.Args)
             {
                 if (arg.StartsWith("--url=") )
                 {

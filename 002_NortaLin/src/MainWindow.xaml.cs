@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Management;
-using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
@@ -183,7 +182,7 @@ namespace NortaLin
             string escapedName = productName.Replace("\\", "\\\\").Replace("'", "\\'");
             using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Product WHERE Name LIKE '%" + escapedName + "%'"))
             {
-                foreach (var obj in searcher.Get().Cast<ManagementObject>())
+                foreach (var obj in searcher.Get())
                 {
                     if (obj["Name"].ToString().Contains(productName))
                     {

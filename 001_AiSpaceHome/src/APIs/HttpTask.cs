@@ -100,7 +100,6 @@ namespace AiSpaceHome.APIs
         {
             using var httpClient = HttpClientBuilder();
             httpClient.Timeout = TimeSpan.FromSeconds(DOWNLOAD_FILE_TIME_OUT);
-            var progressCompleted = new TaskCompletionSource<bool>();
 
             try
             {
@@ -156,8 +155,6 @@ namespace AiSpaceHome.APIs
                     }
                     await fileStream.FlushAsync();
                 }
-                progressCompleted.SetResult(true);
-                await progressCompleted.Task;
                 Logger.LogInfo(TAG, "FastDownloadFile(), OnCompleted.");
                 // Raised only after the file stream has been flushed and closed.
                 handler?.Invoke(httpTaskName, httpClient, DownloadFileEventArgs.OnCompleted());

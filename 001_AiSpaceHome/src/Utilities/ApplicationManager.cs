@@ -22,10 +22,7 @@ namespace AiSpaceHome.Utilities
         public static string GetAppVersion()
         {
             var version = Assembly.GetExecutingAssembly().GetName().Version;
-            var major = version.Major;
-            var minor = version.Minor;
-            var build = version.Build;
-            return $"{major}.{minor:D2}.{build}";
+            return $"{version.Major}.{version.Minor:D2}.{version.Build}";
         }
 
         public static void LaunchUpdater(string downloadUrl)
@@ -238,7 +235,7 @@ namespace AiSpaceHome.Utilities
                     {
                         // Only the first instance is read. A null Model gives "Unknown", while a
                         // failed query returns string.Empty.
-                        model = (system as ManagementObject)["Model"]?.ToString() ?? "Unknown";
+                        model = system["Model"]?.ToString() ?? "Unknown";
                         break;
                     }
                 }

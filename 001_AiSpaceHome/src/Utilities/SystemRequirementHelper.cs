@@ -83,7 +83,7 @@ namespace AiSpaceHome.Utilities
             {
                 //Must have at least least one compatible GPU
                 GPUMinimum = GetMinGPURequirementString(gpuRequirement);
-                GPUMinimum = string.IsNullOrWhiteSpace(GPUMinimum) == true ? "" : GPUMinimum;
+                GPUMinimum = string.IsNullOrWhiteSpace(GPUMinimum) ? "" : GPUMinimum;
                 return CheckGPU(gpuRequirement);
             }
 
@@ -624,7 +624,6 @@ namespace AiSpaceHome.Utilities
             /// <returns></returns>
             private static bool CheckWhiteList(string systemModel, List<string> whitelist)
             {
-                bool isWhitelist = false;
                 try
                 {
                     foreach (var white in whitelist)
@@ -636,7 +635,7 @@ namespace AiSpaceHome.Utilities
                 {
                     Logger.LogError("", ex.Message);
                 }
-                return isWhitelist;
+                return false;
             }
 
             private static bool CheckCPU()

@@ -123,7 +123,7 @@ namespace AiSpaceHome.ViewModels
 
                      
                     }
-                    await GetImgsFromProductList(updateProductList.ToList());
+                    await GetImgsFromProductList(updateProductList);
 
                     
 
@@ -243,7 +243,7 @@ namespace AiSpaceHome.ViewModels
             var thumbnailImg = product.Thumbnail ?? "";
             if (!string.IsNullOrEmpty(thumbnailImg))
             {
-                await HandleDownloadSingleImage(thumbnailImg, product.Uuid, $"thumbnail");
+                await HandleDownloadSingleImage(thumbnailImg, product.Uuid, "thumbnail");
             }
             if (product.Images.Count == 0)
             {
@@ -556,8 +556,6 @@ namespace AiSpaceHome.ViewModels
                 }
                 else
                 {
-                    var downloadsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
-                    downloadsPath = System.IO.Path.Combine(downloadsPath, "Downloads");
                     filePath = Path.Combine(extractpath, product.InstallerSubFolder, product.InstallerFileName);
                 }
 

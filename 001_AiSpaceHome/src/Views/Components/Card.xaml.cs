@@ -52,8 +52,7 @@ namespace AiSpaceHome.Views.Components
             this.product = product;
             product.PropertyChanged += OnProductStateChanged;
 
-            string uuid = product.Uuid;
-            isCustomApps = uuid.IndexOf("Alririo", StringComparison.OrdinalIgnoreCase) >= 0;
+            isCustomApps = product.Uuid.IndexOf("Alririo", StringComparison.OrdinalIgnoreCase) >= 0;
 
             SetupTextAndBackground(product);
 
@@ -241,7 +240,7 @@ namespace AiSpaceHome.Views.Components
                 Panel.SetZIndex(_attentionBtn, 2);
 
                 // 確保不重複新增到 UI 上
-                if (MainBorder.Child is Grid grid && grid.Children[2] is Grid g && g != null && !g.Children.Contains(_attentionBtn))
+                if (MainBorder.Child is Grid grid && grid.Children[2] is Grid g && !g.Children.Contains(_attentionBtn))
                 {
                     g.Children.Add(_attentionBtn);
                 }
@@ -252,7 +251,7 @@ namespace AiSpaceHome.Views.Components
         {
             if (_attentionBtn != null)
             {
-                if (MainBorder.Child is Grid grid && grid.Children[2] is Grid g && g != null && g.Children.Contains(_attentionBtn))
+                if (MainBorder.Child is Grid grid && grid.Children[2] is Grid g && g.Children.Contains(_attentionBtn))
                 {
                     g.Children.Remove(_attentionBtn);
                 }

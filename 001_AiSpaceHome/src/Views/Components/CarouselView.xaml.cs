@@ -383,9 +383,9 @@ namespace AiSpaceHome.Views.Components
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
             {
                 DependencyObject child = VisualTreeHelper.GetChild(parent, i);
-                if (child != null && child is T)
+                if (child is T match)
                 {
-                    return (T)child;
+                    return match;
                 }
                 else
                 {

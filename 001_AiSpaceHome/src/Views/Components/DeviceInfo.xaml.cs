@@ -31,9 +31,8 @@ namespace AiSpaceHome.Views.Components
             CPU.Text = GetCPUInfo();
             RAM.Text = GetRAMInfo();
             HDD.Text = GetHDDInfo("C");
-            List<string> gpuList = GetGPUInfo();
             // One adapter per line; empty text when the query returns none.
-            GPU.Text = string.Join("\n", gpuList);
+            GPU.Text = string.Join("\n", GetGPUInfo());
         }
 
         private string GetCPUInfo()

@@ -41,11 +41,7 @@ namespace AiSpaceHome.Views.Components
             Version version = Assembly.GetExecutingAssembly().GetName().Version;
 
             // 将版本号格式化为 x.y.z 去掉最后一位修订号
-            int major = version.Major;
-            int minor = version.Minor;
-            int build = version.Build;
-
-            return $"{major}.{minor:D2}.{build}";
+            return $"{version.Major}.{version.Minor:D2}.{version.Build}";
         }
     }
 }
