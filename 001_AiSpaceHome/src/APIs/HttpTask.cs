@@ -126,7 +126,7 @@ namespace AiSpaceHome.APIs
                         var progressTask = Task.Run(async () =>
                         {
                             Logger.LogInfo(TAG, $"FastDownloadFile(), Start to Write Streaming.");
-                            var lastPercentage = 0;
+                            var lastPercentage = MIN_PERCENTAGE;
                             while (true)
                             {
                                 await Task.Delay(TimeSpan.FromMilliseconds(READ_DOWNLOAD_PROGRESS_INTERVAL));
@@ -136,7 +136,7 @@ namespace AiSpaceHome.APIs
                                 var readBytes = fileStream.Position;
                                 // Bytes written so far over the total. For example, 1,500 of 6,000
                                 // gives 25.
-                                var percentage = (int)((double)readBytes / totalFileSize * 100);
+                                var percentage = (int)((double)readBytes / totalFileSize * MAX_PERCENTAGE);
                                 Console.WriteLine($"{TAG} POSITION: {readBytes}");
                                 // Skips samples that would move reported progress backwards.
                                 if (lastPercentage > percentage && lastPercentage < MAX_PERCENTAGE) continue;

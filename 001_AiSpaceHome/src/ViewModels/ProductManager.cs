@@ -171,7 +171,7 @@ namespace AiSpaceHome.ViewModels
             int style = item["Style"]?.Value<int>() ?? default;
             string style1BgColor = item["Style1BgColor"]?.ToString() ?? string.Empty;
             string skinImage = item["SkinImage"]?.ToString() ?? string.Empty;
-            var initialState = item["InitialState"]?.Value<int>() ?? 1;
+            var initialState = item["InitialState"]?.Value<int>() ?? (int)CTAState.Install;
             string systemRequirement = item["SystemRequirement"]?.ToString() ?? string.Empty;
             string installerSubFolder = item["Installer"]?["SubFolder"]?.ToString() ?? string.Empty;
             string installerFileName = item["Installer"]?["InstallerFileName"]?.ToString() ?? string.Empty;
