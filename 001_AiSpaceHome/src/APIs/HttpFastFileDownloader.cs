@@ -165,8 +165,7 @@ namespace AiSpaceHome.APIs
                     Logger.LogInfo(TAG, $"AddTask(), Task Size: {DownloadTaskQueue.Count}");
                     if (!IsDoWorkEventHandlerAdded)
                     {
-                        DownloadFileWorker.DoWork += OnDownloadFileWorkerDoWork;
-                        IsDoWorkEventHandlerAdded = true;
+                        RegisterWorkerEvent();
                     }
                     // RunWorkerAsync throws InvalidOperationException on a busy worker. In that case
                     // the task stays queued until the run ends.
