@@ -1,7 +1,6 @@
-using System;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using AiSpaceHome.Utilities;
 
 namespace AiSpaceHome.Views.Components
 {
@@ -14,7 +13,7 @@ namespace AiSpaceHome.Views.Components
             InitializeComponent();
             _mainWindow = Application.Current.MainWindow;
             // Shown as the VERSION resource, two spaces, then the version string.
-            txtVersion.Text =Properties.Langs.Resources.VERSION + "  " + GetAppVersion();
+            txtVersion.Text =Properties.Langs.Resources.VERSION + "  " + ApplicationManager.GetAppVersion();
             UpdateSize();
             _mainWindow.SizeChanged += MainWindow_SizeChanged;
         }
@@ -34,14 +33,6 @@ namespace AiSpaceHome.Views.Components
         {
             _mainWindow.SizeChanged -= MainWindow_SizeChanged;
             ContentDialogService.CloseDialog();
-        }
-        private string GetAppVersion()
-        {
-            // 获取程序集版本号（对应 <Version> 字段）
-            Version version = Assembly.GetExecutingAssembly().GetName().Version;
-
-            // 将版本号格式化为 x.y.z 去掉最后一位修订号
-            return $"{version.Major}.{version.Minor:D2}.{version.Build}";
         }
     }
 }
